@@ -25,7 +25,7 @@ namespace FlightsDAL
 
         public static string dateTimeToSQLiteStr(DateTime datetime)
         {
-            return datetime.ToString("yyyy-M-d HH:mm");
+            return datetime.ToString("yyyy-MM-dd HH:mm");
         }
 
         public static DateTime addTimeStrToDate(DateTime date, string timeStr)
