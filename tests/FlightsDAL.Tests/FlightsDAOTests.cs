@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -10,30 +11,24 @@ namespace FlightsDAL.Tests
     {
         static FlightsDAO Dao => FlightsDAO.Instance;
 
-        // The first date from tomorrow on that falls on the given weekday.
-        static DateTime Next(DayOfWeek day)
+        // The first date from tomorrow on that fits.
+        static DateTime FirstFromTomorrow(Func<DateTime, bool> fits)
         {
             var date = DateTime.Today.AddDays(1);
-            while (date.DayOfWeek != day)
+            while (!fits(date))
                 date = date.AddDays(1);
             return date;
         }
 
-        static DateTime NextDayOfMonth(int day)
-        {
-            var date = DateTime.Today.AddDays(1);
-            while (date.Day != day)
-                date = date.AddDays(1);
-            return date;
-        }
+        static DateTime Next(DayOfWeek day) => FirstFromTomorrow(date => date.DayOfWeek == day);
 
-        static Order Reserve(string customer, DateTime date, int tickets = 1)
+        static Order Reserve(string customer, DateTime date)
         {
             var flight = Dao.getFlights(null, null, date.DayOfWeek.ToString()).First();
-            return Dao.reserveOrder(customer, date, Classes.Economy, flight.FlightNumber, tickets).order;
+            return Dao.reserveOrder(customer, date, Classes.Economy, flight.FlightNumber, 1).order;
         }
 
-        static int[] Numbers(System.Collections.Generic.IEnumerable<Order> orders) => orders.Select(o => o.OrderNumber).ToArray();
+        static int[] Numbers(IEnumerable<Order> orders) => orders.Select(o => o.OrderNumber).ToArray();
 
         [Fact]
         public void Instance_CopiesTheShippedDatabaseOnce_AndCloseConnectionClosesIt()
@@ -137,11 +132,12 @@ namespace FlightsDAL.Tests
         [Fact]
         public void GetOrders_ByDate_MatchesTheWholeDayAndOnlyIt()
         {
-            var ninth = Reserve("Ninth", NextDayOfMonth(9));
-            var tenth = NextDayOfMonth(10);
+            var ninth = FirstFromTomorrow(date => date.Day == 9);
+            var tenth = FirstFromTomorrow(date => date.Day == 10);
+            var onNinth = Reserve("Ninth", ninth);
             var onTenth = Reserve("Tenth", tenth);
 
-            Assert.Contains(ninth.OrderNumber, Numbers(Dao.getOrders(NextDayOfMonth(9), null, 0)));
+            Assert.Contains(onNinth.OrderNumber, Numbers(Dao.getOrders(ninth, null, 0)));
             Assert.DoesNotContain(onTenth.OrderNumber, Numbers(Dao.getOrders(new DateTime(tenth.Year, tenth.Month, 1), null, 0)));
         }
 
