@@ -486,7 +486,7 @@ namespace FlightsDAL
             try
             {
                 List<long> resultList = new List<long>(dbConn.Query<long>(
-                    "SELECT COUNT(*) FROM Users WHERE Username = @username COLLATE NOCASE AND Password = @password COLLATE NOCASE",
+                    "SELECT COUNT(*) FROM Users WHERE Username = @username COLLATE NOCASE AND Password = @password",
                     new { username, password }
                     ));
                 return resultList.Any() && (resultList.First() > 0);

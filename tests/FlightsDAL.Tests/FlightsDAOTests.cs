@@ -187,10 +187,10 @@ namespace FlightsDAL.Tests
         }
 
         [Fact]
-        public void VerifyLogin_IgnoresLetterCase_AndRefusesWrongOrEmptyFields()
+        public void VerifyLogin_IgnoresUsernameCaseOnly_AndRefusesWrongOrEmptyFields()
         {
-            Assert.True(Dao.verifyLogin("john", "HP"));
-            Assert.True(Dao.verifyLogin("JOHN", "hp"));
+            Assert.True(Dao.verifyLogin("JOHN", "HP"));
+            Assert.False(Dao.verifyLogin("john", "hp"));
             Assert.False(Dao.verifyLogin("john", "Demo"));
             Assert.False(Dao.verifyLogin("", "HP"));
             Assert.False(Dao.verifyLogin("john", null));
