@@ -30,7 +30,7 @@ namespace FlightsDAL
         {
             if (dbConn == null)
             {
-                var dataDirectory = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+                var dataDirectory = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
                 // Make sure the destination directory always exists.
                 // This is the only directory that a user normally has write access.
                 dataDirectory = Path.Combine(dataDirectory, "UFT", "Demo");

@@ -15,8 +15,6 @@ namespace FlightsDAL.Tests
         {
             if (Directory.Exists(Path))
                 Directory.Delete(Path, true);
-            // .NET answers an empty path for a data folder that does not exist.
-            Directory.CreateDirectory(Path);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path);
         }
     }
