@@ -110,7 +110,7 @@ namespace FlightsDAL
             string and1 = "";
             string and2 = "";
             string flightDateSQLiteStr = "";
-            string dayAfterFlightDateASQLiteStr = "";
+            string dayAfterFlightDateSQLiteStr = "";
             Boolean isFirstConditionEmpty = true;
 
             string whereStr =
@@ -122,7 +122,7 @@ namespace FlightsDAL
                 isFirstConditionEmpty = false;
                 DateTime datePlusOne = flightDate.AddDays(1);
                 flightDateSQLiteStr = FlightsDalUtil.dateTimeToSQLiteStr(flightDate);
-                dayAfterFlightDateASQLiteStr = FlightsDalUtil.dateTimeToSQLiteStr(datePlusOne);
+                dayAfterFlightDateSQLiteStr = FlightsDalUtil.dateTimeToSQLiteStr(datePlusOne);
                 dateCondition = " DepartureDate BETWEEN @flightDateStr AND @dayAfterFlightDateStr";
             }
             if (!string.IsNullOrEmpty(customerName))
@@ -146,7 +146,7 @@ namespace FlightsDAL
                 // get orders from database
                 IEnumerable<Order> orderResult =
                     dbConn.Query<Order>(queryStr,
-                        new { flightDateStr = flightDateSQLiteStr, dayAfterFlightDateStr = dayAfterFlightDateASQLiteStr, customerName = "%" + customerName + "%", orderNumber = orderNumber });
+                        new { flightDateStr = flightDateSQLiteStr, dayAfterFlightDateStr = dayAfterFlightDateSQLiteStr, customerName = "%" + customerName + "%", orderNumber = orderNumber });
 
                 return new List<Order>(orderResult);
             }
@@ -374,7 +374,7 @@ namespace FlightsDAL
                 }
                 else
                 {
-                    return false; ;
+                    return false;
                 }
             }
             catch (Exception e)
@@ -400,7 +400,7 @@ namespace FlightsDAL
                 }
                 else
                 {
-                    return false; ;
+                    return false;
                 }
             }
             catch (Exception e)
